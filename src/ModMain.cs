@@ -50,10 +50,9 @@ namespace DALVIMEX
 				WriteLog("Application started");
 				Console.WriteLine("Application started");
 
-				// At least one argument is required. With none, args[0] throws here, outside any
-				// handler.
-				WriteLog("Params: " + args[0]);
-				Console.WriteLine("Params: " + args[0]);
+				// With no argument the parameter shows as empty, and the worker thread does nothing.
+				WriteLog("Params: " + (args.Length > 0 ? args[0] : ""));
+				Console.WriteLine("Params: " + (args.Length > 0 ? args[0] : ""));
 			}
 
 			AppName = Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath);
@@ -117,7 +116,7 @@ namespace DALVIMEX
 			// Debuging Only
 			if (Operators.CompareString(DebugMode.ToUpper(), "TRUE", false) == 0)
 			{
-				WriteLog("Processing: " + args[0].ToString());
+				WriteLog("Processing: " + (args.Length > 0 ? args[0] : ""));
 			}
 			if (Operators.CompareString(strErrorInMain, "", false) != 0)
 			{
