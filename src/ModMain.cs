@@ -3,6 +3,7 @@ using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.Configuration;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -247,6 +248,8 @@ namespace DALVIMEX
 				ProjectData.ClearProjectError();
 			}
 		}
+		// Synchronized: Main and the worker thread may both log at once to the same file.
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		private static void WriteLog(string ErrorMsg)
 		{
 			// Example: with LogPath C:\Logs this becomes
