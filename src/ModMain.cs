@@ -183,11 +183,11 @@ namespace DALVIMEX
 				if (!File.Exists(fromPath + @"\" + fromfile))
 				{
 					WriteLog("Error: Input file '" + fromfile + "' does not exist in folder '" + fromPath + "'.");
+					return;
 				}
 
-				// Runs even when the check above failed. Without an overwrite flag it also throws
-				// if the target already exists. Both cases end in the catch, which logs the
-				// message.
+				// Without an overwrite flag it throws if the target already exists. The catch logs
+				// the message.
 				File.Copy(fromPath + @"\" + fromfile, toPath + @"\" + toFile);
 
 				if (Conversions.ToBoolean(Operators.NotObject(TurnOffVerbose)))
