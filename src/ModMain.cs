@@ -245,6 +245,7 @@ namespace DALVIMEX
 			{
 				ProjectData.SetProjectError(ex5);
 				Exception ex = ex5;
+				WriteLog("Error: " + ex.Message);
 				ProjectData.ClearProjectError();
 			}
 		}
