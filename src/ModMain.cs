@@ -38,7 +38,6 @@ namespace DALVIMEX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
 				TurnOffVerbose = false;
 				ProjectData.ClearProjectError();
 			}
@@ -88,13 +87,12 @@ namespace DALVIMEX
 					}
 
 				}
-				catch (Exception ex3)
+				catch (Exception ex)
 				{
-					ProjectData.SetProjectError(ex3);
-					Exception ex2 = ex3;
+					ProjectData.SetProjectError(ex);
 					// Failures are collected rather than thrown and are logged only after the
 					// worker thread has started.
-					strErrorInMain = strErrorInMain + ex2.Message + "\r\n";
+					strErrorInMain = strErrorInMain + ex.Message + "\r\n";
 					ProjectData.ClearProjectError();
 				}
 			}
@@ -146,10 +144,9 @@ namespace DALVIMEX
 				}
 
 			}
-			catch (Exception ex4)
+			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex4);
-				Exception ex = ex4;
+				ProjectData.SetProjectError(ex);
 				WriteLog("Error: " + ex.Message + " Argument: " + string.Join(" ", args));
 				ProjectData.ClearProjectError();
 			}
@@ -196,10 +193,9 @@ namespace DALVIMEX
 					Console.WriteLine("File copy over");
 				}
 			}
-			catch (Exception ex4)
+			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex4);
-				Exception ex = ex4;
+				ProjectData.SetProjectError(ex);
 				WriteLog("Error: " + ex.Message);
 				ProjectData.ClearProjectError();
 			}
@@ -241,10 +237,9 @@ namespace DALVIMEX
 				}
 
 			}
-			catch (Exception ex5)
+			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex5);
-				Exception ex = ex5;
+				ProjectData.SetProjectError(ex);
 				WriteLog("Error: " + ex.Message);
 				ProjectData.ClearProjectError();
 			}
@@ -268,10 +263,9 @@ namespace DALVIMEX
 				TmpDocument2.WriteLine(ErrorMsg);
 				TmpDocument2.Close();
 			}
-			catch (Exception ex6)
+			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex6);
-				Exception ex = ex6;
+				ProjectData.SetProjectError(ex);
 				// Log File IO Error
 				ProjectData.ClearProjectError();
 			}
