@@ -102,9 +102,9 @@ namespace DALVIMEX
 			// Main Function
 			// ***************************************
 			// ***************************************
-			Thread th1 = new Thread(delegate (object a0)
+			Thread th1 = new Thread(delegate (object threadArgs)
 			{
-				ModMain.WorkingThread((string[])a0);
+				ModMain.WorkingThread((string[])threadArgs);
 			});
 			// ***************************************
 			// ***************************************
